@@ -1,7 +1,68 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
 
 namespace Thalmic.Myo
 {
+    /// <summary>
+    /// The connection to the Myo runtime; hands on the events of the Myos it finds.
+    /// </summary>
+    public class Hub : IDisposable
+    {
+        private readonly MyoRuntime runtime;
+        private readonly EventHandler<MyoEventArgs> onMyoPaired;
+        private readonly Dictionary<IntPtr, Myo> myos = new Dictionary<IntPtr, Myo>();
+        private readonly Thread eventThread;
+        private bool disposed = false;
+
+        /// <summary>
+        /// Connects to the Myo runtime under the application identifier and runs its event loop
+        /// on a background thread until disposed; throws when the runtime can't be reached.
+        /// </summary>
+        public Hub(string applicationIdentifier, EventHandler<MyoEventArgs> onMyoPaired)
+        {
+            runtime = new MyoRuntime(applicationIdentifier);
+            this.onMyoPaired = onMyoPaired;
+            eventThread = new Thread(() => runtime.Run(route));
+            eventThread.IsBackground = true;
+            eventThread.Start();
+        }
+
+        /// <summary>
+        /// Sets how the Myos lock themselves.
+        /// </summary>
+        public void SetLockingPolicy(LockingPolicy lockingPolicy)
+        {
+            runtime.SetLockingPolicy(lockingPolicy);
+        }
+
+        /// <summary>
+        /// Stops the event loop; a second call does nothing.
+        /// </summary>
+        public void Dispose()
+        {
+            if (disposed) return;
+            disposed = true;
+            runtime.Shutdown();
+            eventThread.Join();
+        }
+
+        /// <summary>
+        /// A paired band becomes one Myo per handle; every other event goes to its band's Myo.
+        /// </summary>
+        private void route(MyoEvent e)
+        {
+            Myo myo;
+            if (!myos.TryGetValue(e.Band, out myo))
+            {
+                if (e.Type != MyoEventType.Paired) return;
+                myo = myos[e.Band] = new Myo(runtime, e.Band);
+            }
+            if (e.Type == MyoEventType.Paired) onMyoPaired(this, new MyoEventArgs(myo));
+            else myo.Raise(e);
+        }
+    }
+
     /// <summary>
     /// The arm a Myo is being worn on, if known.
     /// </summary>

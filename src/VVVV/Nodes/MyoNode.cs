@@ -32,6 +32,8 @@ namespace VVVV.Nodes
         public IDiffSpread<bool> FLock;
         [Input("Unlock Myo", IsBang = true)]
         public IDiffSpread<bool> FUnLock;
+        [Input("Vibrate Myo", IsBang = true)]
+        public IDiffSpread<bool> FVibrate;
         [Input("Request Signal Strength", IsBang = true)]
         public IDiffSpread<bool> FRequestRssi;
         [Input("Locking Policy", DefaultEnumEntry = "Standard", IsSingle = true)]
@@ -470,6 +472,14 @@ namespace VVVV.Nodes
 							{
 									if(FLock[i]) lockMyo(i);
 									if(FUnLock[i]) unlockMyo(i);
+							}
+					}
+
+					if (FVibrate.IsChanged)
+					{
+							for (int i = 0; i < SpreadMax; i++)
+							{
+									if(FVibrate[i]) vibrateMyo(i);
 							}
 					}
 
