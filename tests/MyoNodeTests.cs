@@ -81,12 +81,14 @@ public class MyoNodeTests : IDisposable
     [Fact]
     public void OrientationIsRemappedIntoTheBandsSlices()
     {
-        enable("orientation 2 0.7071 0 0 0.7071 1 2 3 4 5 6");
-        until("Accelerometer Data", "0, 0, 0, 2, 3, -1");
-        Assert.Equal("0, 0, 0, 5, 6, -4", pin("Gyroscope Data"));
-        Assert.Equal("0, 0, 0, 0, 0, 0, -0.7071, -0.7071", pin("Quaternion in XYZW"));
-        double[] euler = pin("Pitch Yaw Roll").Split(',').Skip(3).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-        Assert.Equal(new[] { 0.5, 0.75, 0.5 }, euler.Select(a => Math.Round(a, 4)));
+        // Band 1 turned by pitch 0.2, yaw 0.1 and roll 0.3 rad after the remapping.
+        enable("orientation 1 -0.034271 0.143572 0.106021 -0.983347 0 0 0 0 0 0",
+            "orientation 2 0.7071 0 0 0.7071 1 2 3 4 5 6");
+        until("Accelerometer Data", "0, 0, -0, 2, 3, -1");
+        Assert.Equal("0, 0, -0, 5, 6, -4", pin("Gyroscope Data"));
+        Assert.Equal("0.143572, 0.106021, 0.034271, 0.983347, 0, 0, -0.7071, -0.7071", pin("Quaternion in XYZW"));
+        double[] euler = pin("Pitch Yaw Roll").Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+        Assert.Equal(new[] { 0.5318, 0.5159, 0.5477, 0.5, 0.75, 0.5 }, euler.Select(a => Math.Round(a, 4)));
     }
 
     [Fact]
