@@ -146,10 +146,11 @@ public class MyoNodeTests : IDisposable
     }
 
     [Fact]
-    public void DisconnectedBandShowsNotConnected()
+    public void DisconnectedBandGivesUpItsSlice()
     {
-        enable("wait 100", "disconnected 1");
-        until("Connected", "False, True");
+        enable("pose 2 WaveIn", "wait 300", "disconnected 1");
+        until("Connected", "True");
+        Assert.Equal("WaveIn", pin("Pose"));
     }
 
     [Fact]
@@ -172,5 +173,8 @@ public class MyoNodeTests : IDisposable
         host.Evaluate("Enable=0");
         Thread.Sleep(500);
         Assert.Equal("Unknown, Unknown", pin("Pose"));
+        host.Evaluate("Enable=1");
+        until("Pose", "Fist, Unknown");
+        Assert.Equal("True, True", pin("Connected"));
     }
 }

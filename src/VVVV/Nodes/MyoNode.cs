@@ -139,6 +139,8 @@ namespace VVVV.Nodes
                 try
                 {
                     hub.Dispose();
+                    // The disposed hub's bands are dropped, so a new hub starts from an empty list.
+                    myos.Clear();
                     if (debug) FLogger.Log(LogType.Message, "    - Hub Disposed");
                     // The flag is cleared only if Dispose did not throw; otherwise the node stays
                     // enabled and a later disable retries the same hub.
@@ -177,9 +179,21 @@ namespace VVVV.Nodes
             // once this one is gone.
             int i = myos.IndexOf(e.Myo);
             FConnected[i] = false;
-            // Slice counts are not reduced here, so the output spreads keep their old length and
-            // the last slice still holds the values of whichever band used to sit there.
+            // Every later band moves down one slice on every output, as it does in the list, and
+            // the outputs shrink to the bands that remain.
             myos.Remove(e.Myo);
+            removeSlices(FQuaternion, i, 4);
+            removeSlices(FEuler, i, 3);
+            removeSlices(FGyroscope, i, 3);
+            removeSlices(FAccelerometer, i, 3);
+            removeSlices(FPose, i, 1);
+            removeSlices(FArmRecognized, i, 1);
+            removeSlices(FArm, i, 1);
+            removeSlices(FXDirection, i, 1);
+            removeSlices(FRssi, i, 1);
+            removeSlices(FLocked, i, 1);
+            removeSlices(FConnected, i, 1);
+            setOutputs(myos.Count);
             if (debug) FLogger.Log(LogType.Message, "    - Removed: " + e.Myo.Handle.ToString());
         }
 
@@ -359,6 +373,20 @@ namespace VVVV.Nodes
             FPose.SliceCount = count;
             FRssi.SliceCount = count;
             FConnected.SliceCount = count;
+        }
+
+        /// <summary>
+        /// function to move the slices of the bands after a removed one down by one band
+        /// </summary>
+        /// <param name="spread"></param>
+        /// <param name="index"></param>
+        /// <param name="width"></param>
+        private void removeSlices<T>(ISpread<T> spread, int index, int width)
+        {
+            for (int j = width * index; j + width < spread.SliceCount; j++)
+            {
+                spread[j] = spread[j + width];
+            }
         }
 
         /// <summary>
