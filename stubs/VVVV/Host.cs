@@ -103,10 +103,20 @@ namespace VVVV.Hosting
 
         private static string join(IList spread)
         {
-            // By index: the node's bands may add slices from another thread meanwhile.
-            string[] slices = new string[spread.Count];
-            for (int i = 0; i < slices.Length; i++) slices[i] = Convert.ToString(spread[i], CultureInfo.InvariantCulture);
-            return string.Join(", ", slices);
+            // By index: the node's bands add and remove slices from another thread meanwhile,
+            // so a read that loses a slice on the way starts again.
+            while (true)
+            {
+                try
+                {
+                    string[] slices = new string[spread.Count];
+                    for (int i = 0; i < slices.Length; i++) slices[i] = Convert.ToString(spread[i], CultureInfo.InvariantCulture);
+                    return string.Join(", ", slices);
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                }
+            }
         }
     }
 }
