@@ -243,7 +243,7 @@ namespace VVVV.Nodes
         {
             int i = myos.IndexOf(e.Myo);
             // Signal strength is passed through as a whole number.
-            FRssi[i] = int.Parse(e.Rssi.ToString());
+            FRssi[i] = e.Rssi;
         }
 
         /// <summary>
