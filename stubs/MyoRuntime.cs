@@ -58,12 +58,12 @@ namespace Thalmic.Myo
         /// </summary>
         public void Run(Action<MyoEvent> handler)
         {
-            foreach (string[] word in lines)
+            foreach (string[] words in lines)
             {
                 if (answers.IsAddingCompleted) return;
-                if (word[0] == "wait") deliver(handler, int.Parse(word[1]));
-                else if (word[0] == "rssi") rssi[band(word[1])] = sbyte.Parse(word[2]);
-                else handler(parse(word));
+                if (words[0] == "wait") deliver(handler, int.Parse(words[1]));
+                else if (words[0] == "rssi") rssi[band(words[1])] = sbyte.Parse(words[2]);
+                else handler(parse(words));
             }
             deliver(handler, -1);
         }
@@ -118,20 +118,20 @@ namespace Thalmic.Myo
             return new IntPtr(long.Parse(word));
         }
 
-        private static MyoEvent parse(string[] word)
+        private static MyoEvent parse(string[] words)
         {
             MyoEvent e = new MyoEvent();
-            e.Type = (MyoEventType)Enum.Parse(typeof(MyoEventType), word[0].Replace("_", ""), true);
-            e.Band = band(word[1]);
+            e.Type = (MyoEventType)Enum.Parse(typeof(MyoEventType), words[0].Replace("_", ""), true);
+            e.Band = band(words[1]);
             if (e.Type == MyoEventType.ArmSynced)
             {
-                e.Arm = (Arm)Enum.Parse(typeof(Arm), word[2]);
-                e.XDirection = (XDirection)Enum.Parse(typeof(XDirection), word[3]);
+                e.Arm = (Arm)Enum.Parse(typeof(Arm), words[2]);
+                e.XDirection = (XDirection)Enum.Parse(typeof(XDirection), words[3]);
             }
-            if (e.Type == MyoEventType.Pose) e.Pose = (Pose)Enum.Parse(typeof(Pose), word[2]);
+            if (e.Type == MyoEventType.Pose) e.Pose = (Pose)Enum.Parse(typeof(Pose), words[2]);
             if (e.Type == MyoEventType.Orientation)
             {
-                double[] v = word.Skip(2).Select(w => double.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+                double[] v = words.Skip(2).Select(w => double.Parse(w, CultureInfo.InvariantCulture)).ToArray();
                 e.Orientation = new Quaternion(v[0], v[1], v[2], v[3]);
                 e.Accelerometer = new Vector3(v[4], v[5], v[6]);
                 e.Gyroscope = new Vector3(v[7], v[8], v[9]);
